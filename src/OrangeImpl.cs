@@ -3,6 +3,7 @@ using UnityEngine;
 using Talvovik;
 using Talvovik.Component;
 using CaldaNix.Internal;
+using CaldaNix.Internal.Network;
 
 namespace CaldaNix
 {

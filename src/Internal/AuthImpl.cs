@@ -5,7 +5,7 @@ namespace CaldaNix.Internal
     using System.Collections.Generic;
     using UnityEngine;
 
-    using TalvovikUtil;
+    using static TalvovikUtil;
     using Talvovik;
     using CaldaNix.Internal.Protocol;
     using CaldaNix.Internal.Network;

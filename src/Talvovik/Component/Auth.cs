@@ -3,7 +3,7 @@ namespace Talvovik.Component
     using CaldaNix.Internal;
     using CaldaNix.Internal.Protocol;
     using CaldaNix.Internal.Network;
-    using TalvovikUtil;
+    using static CaldaNix.Internal.TalvovikUtil;
 
     using System.Collections.Generic;
 
