@@ -401,6 +401,9 @@ namespace CaldaNix.Internal
 
             if (result.IsSuccess())
             {
+                // Set first: each session coroutine runs at once up to its first wait, and ends
+                // there if the player is not signed in.
+                OrangeGameInfo.IsLoggedIn = true;
                 HeartbeatManager.StartSendHeartbeat();
                 if (OrangeGameInfo.LoginType == LoginType.HANGAME && OrangeGameInfo.Platform == Platform.Standalone)
                 {
@@ -408,7 +411,6 @@ namespace CaldaNix.Internal
                     // the token exchange.
                     TicketRenewalManager.StartRenewTicket();
                 }
-                OrangeGameInfo.IsLoggedIn = true;
                 // The lower-cased enum name, e.g. LoginType.FACEBOOK gives "facebook".
                 OrangeGameInfo.LoggedInType = OrangeGameInfo.LoginType.ToString().ToLower();
             }
