@@ -59,16 +59,14 @@ namespace CaldaNix.Internal
 
             for (int i = 0; i < 8; i++)
             {
-                val1 |= bytes[i];
-                // The shift runs after the last byte too, so the first byte is pushed out and the
-                // low byte is always 0. Only 56 bits of each half take part, so the result is
-                // always a multiple of 256.
+                // The shift runs before each byte, so all 64 bits of each half take part.
                 val1 <<= 8;
+                val1 |= bytes[i];
             }
             for (int i = 8; i < 16; i++)
             {
-                val2 |= bytes[i];
                 val2 <<= 8;
+                val2 |= bytes[i];
             }
 
             val1 ^= val2;
