@@ -94,9 +94,8 @@ namespace CaldaNix.Internal.Protocol
             BinaryWriter binaryWriterReq = new BinaryWriter(streamReq);
             req.Save(binaryWriterReq);
 
-            // GetBuffer returns the whole internal buffer, which can be longer than the written
-            // data and padded with zero bytes.
-            return streamReq.GetBuffer();
+            // ToArray returns the written bytes alone, not the whole internal buffer.
+            return streamReq.ToArray();
         }
 
         protected T Deserialize<T>(byte[] response) where T : IMessage, new()
