@@ -24,12 +24,11 @@ namespace CaldaNix.Internal
             // delivered through it.
             long handle = CallbackHandler.AddCallback(callback);
 
-            // A second login while one is waiting is rejected right away. Its OnLogin call sets
-            // loginState to STATE_COMPLETED, so a third call could start while the first request
-            // is still running.
+            // A second login while one is waiting is rejected right away, through its own
+            // callback alone, so the running login keeps its state.
             if (loginState == ProcessStatus.STATE_WAIT)
             {
-                OnLogin(handle, new OrangeResult(OrangeException.ExceptionType.DUPLICATED_REQUEST));
+                Deliver(handle, new OrangeResult(OrangeException.ExceptionType.DUPLICATED_REQUEST));
                 return;
             }
 
@@ -60,7 +59,7 @@ namespace CaldaNix.Internal
 
             if (loginState == ProcessStatus.STATE_WAIT)
             {
-                OnLogin(handle, new OrangeResult(OrangeException.ExceptionType.DUPLICATED_REQUEST));
+                Deliver(handle, new OrangeResult(OrangeException.ExceptionType.DUPLICATED_REQUEST));
                 return;
             }
 
@@ -419,13 +418,7 @@ namespace CaldaNix.Internal
                 OrangeGameInfo.GameInfoString = "";
             }
 
-            OrangeDelegate callback = CallbackHandler.GetCallback(handle) as OrangeDelegate;
-            // If no OrangeDelegate is stored under the handle, the handle is left registered.
-            if (callback != null)
-            {
-                callback(result);
-                CallbackHandler.RemoveCallback(handle);
-            }
+            Deliver(handle, result);
         }
 
         private void OnLogout(long handle, OrangeResult result)
@@ -444,7 +437,16 @@ namespace CaldaNix.Internal
                 OrangeLink.Close();
             }
 
+            Deliver(handle, result);
+        }
+
+        /// <summary>
+        /// Calls the callback registered under the handle once and removes it.
+        /// </summary>
+        private void Deliver(long handle, OrangeResult result)
+        {
             OrangeDelegate callback = CallbackHandler.GetCallback(handle) as OrangeDelegate;
+            // If no OrangeDelegate is stored under the handle, the handle is left registered.
             if (callback != null)
             {
                 callback(result);
