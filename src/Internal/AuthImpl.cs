@@ -81,13 +81,21 @@ namespace CaldaNix.Internal
             }
 
             // Login types other than FACEBOOK and HANGAME leave domain, appId and appSecret null
-            // and still go to the external auth step.
+            // and still go to the external auth step, as FACEBOOK does in a Toast game.
             switch (loginType)
             {
                 case LoginType.FACEBOOK:
                     domain = "facebook";
                     appId = LaunchingInfo.FBAppId;
                     appSecret = LaunchingInfo.FBAppSecret;
+
+                    // A game that is not a Toast game sends the token to the Neo login, which
+                    // carries the Facebook app id and secret itself.
+                    if (!OrangeGameInfo.IsToastGame)
+                    {
+                        OrangeCoroutine.AddCoroutine(this.RequestNeoLogin(handle, token));
+                        return;
+                    }
                     break;
                 case LoginType.HANGAME:
                     domain = "hangame";
@@ -111,13 +119,17 @@ namespace CaldaNix.Internal
         }
 
         /// <summary>
-        /// Logout has no duplicate guard and does not touch loginState.
+        /// Logout has no duplicate guard and does not touch loginState. It goes to the backend
+        /// that the login chose by OrangeGameInfo.IsToastGame.
         /// </summary>
         protected internal void HspLogout(object callback)
         {
             long handle = CallbackHandler.AddCallback(callback);
 
-            OrangeCoroutine.AddCoroutine(this.RequestToastLogout(handle));
+            if (OrangeGameInfo.IsToastGame)
+                OrangeCoroutine.AddCoroutine(this.RequestToastLogout(handle));
+            else
+                OrangeCoroutine.AddCoroutine(this.RequestNeoLogout(handle));
         }
 
         /// <summary>
