@@ -80,20 +80,19 @@ namespace CaldaNix.Internal.Protocol
         }
     }
 
-    internal class ReqNeoGuestLogin : XdrMessage
+    /// <summary>
+    /// A guest login; T is the backend's own client details. The Toast request adds the OAuth
+    /// provider.
+    /// </summary>
+    internal abstract class ReqGuestLogin<T> : XdrMessage where T : NeoLoginReqBiData, new()
     {
         public ReqHeader header = new ReqHeader();
-        public NeoLoginReqBiData biData = new NeoLoginReqBiData();
+        public T biData = new T();
         public string serviceDomain;
         public string clientID;
         public int gameNo;
         public string endpoint;
         public string clientUUID;
-
-        public override int Kind
-        {
-            get { return 1; }
-        }
 
         protected internal override void Fields(XdrStream stream)
         {
@@ -107,16 +106,17 @@ namespace CaldaNix.Internal.Protocol
         }
     }
 
-    internal class ReqToastGuestLogin : XdrMessage
+    internal class ReqNeoGuestLogin : ReqGuestLogin<NeoLoginReqBiData>
     {
-        public ReqHeader header = new ReqHeader();
-        public ToastLoginReqBiData biData = new ToastLoginReqBiData();
-        public string serviceDomain;
-        public string clientID;
-        public int gameNo;
-        public string endpoint;
+        public override int Kind
+        {
+            get { return 1; }
+        }
+    }
+
+    internal class ReqToastGuestLogin : ReqGuestLogin<ToastLoginReqBiData>
+    {
         public string oAuthProvider;
-        public string clientUUID;
 
         public override int Kind
         {
@@ -125,27 +125,43 @@ namespace CaldaNix.Internal.Protocol
 
         protected internal override void Fields(XdrStream stream)
         {
+            base.Fields(stream);
+            stream.Text(ref oAuthProvider);
+        }
+    }
+
+    /// <summary>
+    /// A login with an OAuth token; TOAuth and TBi are the backend's own types. The Neo request
+    /// adds the social profile.
+    /// </summary>
+    internal abstract class ReqLoginByOAuth<TOAuth, TBi> : XdrMessage
+        where TOAuth : NeoLoginReqOAuthData, new()
+        where TBi : NeoLoginReqBiData, new()
+    {
+        public ReqHeader header = new ReqHeader();
+        public TOAuth oAuthData = new TOAuth();
+        public TBi biData = new TBi();
+        public string serviceDomain;
+        public string clientID;
+        public int gameNo;
+        public string endpoint;
+        public string oAuthProvider;
+
+        protected internal override void Fields(XdrStream stream)
+        {
             stream.Part(header);
+            stream.Part(oAuthData);
             stream.Part(biData);
             stream.Text(ref serviceDomain);
             stream.Text(ref clientID);
             stream.Int(ref gameNo);
             stream.Text(ref endpoint);
             stream.Text(ref oAuthProvider);
-            stream.Text(ref clientUUID);
         }
     }
 
-    internal class ReqNeoLoginByOAuth : XdrMessage
+    internal class ReqNeoLoginByOAuth : ReqLoginByOAuth<NeoLoginReqOAuthData, NeoLoginReqBiData>
     {
-        public ReqHeader header = new ReqHeader();
-        public NeoLoginReqOAuthData oAuthData = new NeoLoginReqOAuthData();
-        public NeoLoginReqBiData biData = new NeoLoginReqBiData();
-        public string serviceDomain;
-        public string clientID;
-        public int gameNo;
-        public string endpoint;
-        public string oAuthProvider;
         public OAuthProfile oAuthProfile = new OAuthProfile();
 
         public override int Kind
@@ -155,90 +171,53 @@ namespace CaldaNix.Internal.Protocol
 
         protected internal override void Fields(XdrStream stream)
         {
-            stream.Part(header);
-            stream.Part(oAuthData);
-            stream.Part(biData);
-            stream.Text(ref serviceDomain);
-            stream.Text(ref clientID);
-            stream.Int(ref gameNo);
-            stream.Text(ref endpoint);
-            stream.Text(ref oAuthProvider);
+            base.Fields(stream);
             stream.Part(oAuthProfile);
         }
     }
 
-    internal class ReqToastLoginByOAuth : XdrMessage
+    internal class ReqToastLoginByOAuth : ReqLoginByOAuth<ToastLoginReqOAuthData, ToastLoginReqBiData>
     {
-        public ReqHeader header = new ReqHeader();
-        public ToastLoginReqOAuthData oAuthData = new ToastLoginReqOAuthData();
-        public ToastLoginReqBiData biData = new ToastLoginReqBiData();
-        public string serviceDomain;
-        public string clientID;
-        public int gameNo;
-        public string endpoint;
-        public string oAuthProvider;
-
         public override int Kind
         {
             get { return 4; }
         }
-
-        protected internal override void Fields(XdrStream stream)
-        {
-            stream.Part(header);
-            stream.Part(oAuthData);
-            stream.Part(biData);
-            stream.Text(ref serviceDomain);
-            stream.Text(ref clientID);
-            stream.Int(ref gameNo);
-            stream.Text(ref endpoint);
-            stream.Text(ref oAuthProvider);
-        }
     }
 
-    internal class ReqNeoLogout : XdrMessage
+    /// <summary>
+    /// A logout; T is the backend's own client details.
+    /// </summary>
+    internal abstract class ReqLogout<T> : XdrMessage where T : NeoLoginReqBiData, new()
     {
         public ReqHeader header = new ReqHeader();
-        public NeoLoginReqBiData biData = new NeoLoginReqBiData();
+        public T biData = new T();
         public string serviceDomain;
         public string clientID;
         public string token;
 
+        protected internal override void Fields(XdrStream stream)
+        {
+            stream.Part(header);
+            stream.Part(biData);
+            stream.Text(ref serviceDomain);
+            stream.Text(ref clientID);
+            stream.Text(ref token);
+        }
+    }
+
+    internal class ReqNeoLogout : ReqLogout<NeoLoginReqBiData>
+    {
         public override int Kind
         {
             get { return 5; }
         }
-
-        protected internal override void Fields(XdrStream stream)
-        {
-            stream.Part(header);
-            stream.Part(biData);
-            stream.Text(ref serviceDomain);
-            stream.Text(ref clientID);
-            stream.Text(ref token);
-        }
     }
 
-    internal class ReqToastLogout : XdrMessage
+    internal class ReqToastLogout : ReqLogout<ToastLoginReqBiData>
     {
-        public ReqHeader header = new ReqHeader();
-        public ToastLoginReqBiData biData = new ToastLoginReqBiData();
-        public string serviceDomain;
-        public string clientID;
-        public string token;
-
         public override int Kind
         {
             get { return 6; }
-        }
-
-        protected internal override void Fields(XdrStream stream)
-        {
-            stream.Part(header);
-            stream.Part(biData);
-            stream.Text(ref serviceDomain);
-            stream.Text(ref clientID);
-            stream.Text(ref token);
         }
     }
 
