@@ -15,10 +15,7 @@ namespace UnityEngine
     {
         public GameObject(string name)
         {
-            this.name = name;
         }
-
-        public string name { get; private set; }
 
         /// <summary>
         /// Adds a component and sends it the Awake message, as the engine does.
