@@ -37,16 +37,18 @@ namespace CaldaNix.Internal.XDR
 
         public void Text(ref string value)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(value ?? "");
-            int length = bytes.Length;
-            Int(ref length);
             if (writer != null)
             {
+                byte[] bytes = Encoding.UTF8.GetBytes(value ?? "");
+                int length = bytes.Length;
+                Int(ref length);
                 writer.Write(bytes);
                 writer.Write(new byte[Padding(length)]);
             }
             else
             {
+                int length = 0;
+                Int(ref length);
                 value = Encoding.UTF8.GetString(reader.ReadBytes(length));
                 reader.ReadBytes(Padding(length));
             }
