@@ -12,30 +12,32 @@ class Program
 {
     static int Main(string[] args)
     {
-        OrangeImpl orange = new OrangeImpl();
-        orange.Init(1001, "example-game", "1.0.0", MarketType.None, ServiceZone.Real, Platform.Standalone);
-        ILaunching launching = orange.GetComponent<ILaunching>();
-        OrangeResult result = Wait(launching.LoadLaunchingInfo);
-        Console.WriteLine("launching: {0}, state {1} {2}", result.Code, launching.GetLaunchingState().Code, launching.GetLaunchingState().Message);
-
-        IAuth auth = orange.GetComponent<IAuth>();
         string mode = args.Length > 0 ? args[0] : "";
         // SECONDS follows the mode's own arguments.
         int stay = mode == "guest" ? 1 : mode == "hangame" ? 3 : 2;
-        if (args.Length >= stay && mode == "guest")
-            result = Wait(callback => auth.Login(LoginType.GUEST, null, callback));
-        else if (args.Length >= stay && mode == "test")
-            result = Wait(callback => auth.TestLogin(args[1], callback));
-        else if (args.Length >= stay && mode == "facebook")
-            result = Wait(callback => auth.Login(LoginType.FACEBOOK, new Dictionary<string, string> { { "accessToken", args[1] } }, callback));
-        else if (args.Length >= stay && mode == "hangame")
-            result = Wait(callback => auth.LoginWithAccessToken(LoginType.HANGAME,
-                new Dictionary<string, string> { { "accessToken", args[1] }, { "gameInfoString", args[2] } }, callback));
-        else
+        if (Array.IndexOf(new[] { "guest", "test", "facebook", "hangame" }, mode) < 0 || args.Length < stay)
         {
             Console.WriteLine("usage: guest | test UUID | facebook TOKEN | hangame TOKEN GAMEINFOSTRING, then SECONDS to stay");
             return 2;
         }
+
+        OrangeImpl orange = new OrangeImpl();
+        orange.Init(1001, "example-game", "1.0.0", MarketType.None, ServiceZone.Real, Platform.Standalone);
+        ILaunching launching = orange.GetComponent<ILaunching>();
+        OrangeResult result = Wait(launching.LoadLaunchingInfo);
+        OrangeResult state = launching.GetLaunchingState();
+        Console.WriteLine("launching: {0}, state {1} {2}", result.Code, state.Code, state.Message);
+
+        IAuth auth = orange.GetComponent<IAuth>();
+        if (mode == "guest")
+            result = Wait(callback => auth.Login(LoginType.GUEST, null, callback));
+        else if (mode == "test")
+            result = Wait(callback => auth.TestLogin(args[1], callback));
+        else if (mode == "facebook")
+            result = Wait(callback => auth.Login(LoginType.FACEBOOK, new Dictionary<string, string> { { "accessToken", args[1] } }, callback));
+        else
+            result = Wait(callback => auth.LoginWithAccessToken(LoginType.HANGAME,
+                new Dictionary<string, string> { { "accessToken", args[1] }, { "gameInfoString", args[2] } }, callback));
         Console.WriteLine("login: {0}, IsLoggedIn {1}, LoggedInType {2}, MemberNo {3}, Nickname {4}",
             result.Code, orange.IsLoggedIn, orange.LoggedInType, orange.MemberNo, orange.GetComponent<IPlayer>().Nickname);
         Console.WriteLine("Ticket {0}, GameInfoString {1}", orange.Ticket, orange.GameInfoString);
