@@ -25,6 +25,12 @@ class Program
         orange.Init(1001, "example-game", "1.0.0", MarketType.None, ServiceZone.Real, Platform.Standalone);
         ILaunching launching = orange.GetComponent<ILaunching>();
         OrangeResult result = Wait(launching.LoadLaunchingInfo);
+        // As a game does, ask for the launching state only once the launching info has loaded.
+        if (!result.IsSuccess())
+        {
+            Console.WriteLine("launching: {0}, {1}", result.Code, result.Message);
+            return 1;
+        }
         OrangeResult state = launching.GetLaunchingState();
         Console.WriteLine("launching: {0}, state {1} {2}", result.Code, state.Code, state.Message);
 
