@@ -115,11 +115,13 @@ namespace CaldaNix.Tests
         public void FacebookLoginExchangesTheTokenInAToastGameOnly(bool toast, string login)
         {
             Launch(data => data["isToastGame"] = toast);
+            orange.GetComponent<IProfile>().SocialUserId = "fb-user";
 
             Assert.True(Wait(callback => Auth.Login(LoginType.FACEBOOK, Token("fb-token"), callback)).IsSuccess());
             Assert.Equal("facebook", orange.LoggedInType);
             Assert.Equal(toast, Served.Any(line => line.StartsWith("token exchange facebook fb-token")));
-            Assert.Contains(Served, line => line.StartsWith(login));
+            // Only the Neo request carries the social profile.
+            Assert.Contains(Served, line => line.StartsWith(login) && (toast || line.EndsWith(", profile fb-user")));
         }
 
         [Fact]

@@ -125,7 +125,8 @@ namespace SignInStandIn
                 case ReqToastGuestLogin r:
                     return Login(r.header, new AnsToastGuestLogin(), "toast guest login", "guest " + r.clientUUID);
                 case ReqNeoLoginByOAuth r:
-                    return Login(r.header, new AnsNeoLoginByOAuth(), "neo oauth login", r.oAuthProvider + " " + r.oAuthData.token);
+                    return Login(r.header, new AnsNeoLoginByOAuth(), "neo oauth login", r.oAuthProvider + " " + r.oAuthData.token,
+                        ", profile " + r.oAuthProfile.userID);
                 case ReqToastLoginByOAuth r:
                     return Login(r.header, new AnsToastLoginByOAuth(), "toast oauth login", r.oAuthProvider + " " + r.oAuthData.token);
                 case ReqNeoLogout r:
@@ -143,8 +144,9 @@ namespace SignInStandIn
 
         /// <summary>
         /// One member number for each key, the same again for the same key, and a fresh token.
+        /// The printed line ends with the profile given, if any.
         /// </summary>
-        private byte[] Login(ReqHeader request, AnsNeoGuestLogin answer, string what, string key)
+        private byte[] Login(ReqHeader request, AnsNeoGuestLogin answer, string what, string key, string profile = "")
         {
             long memberNo;
             lock (members)
@@ -158,7 +160,7 @@ namespace SignInStandIn
             answer.memberData.nickname = "player" + memberNo;
             answer.memberData.photoURL = httpRoot + "photo/" + memberNo + ".png";
             answer.memberData.thumbnailURL = httpRoot + "thumbnail/" + memberNo + ".png";
-            Print("{0} {1}: member {2}", what, key, memberNo);
+            Print("{0} {1}: member {2}{3}", what, key, memberNo, profile);
             return Reply(answer, answer.header, request, 0);
         }
 
