@@ -33,7 +33,7 @@ namespace CaldaNix.Internal {
 			switch (state)
 			{
 				case LaunchingState.STATE_LAUNCHING_OK:
-					result = new OrangeResult(0, null, 0);
+					result = new OrangeResult(OrangeException.ExceptionType.RESULT_SUCCESS, null, 0);
 					break;
 
 				case LaunchingState.STATE_LAUNCHING_GAMEINFO_FAIL :
