@@ -240,8 +240,7 @@ namespace CaldaNix.Internal.Protocol
         public OrangeResult CheckAnsNeoLogout(byte[] resBytes)
         {
             AnsNeoLogout ansData = Deserialize<AnsNeoLogout>(resBytes);
-            OrangeResult result = CheckServerResponse(ansData.header);
-            return result;
+            return CheckServerResponse(ansData.header);
         }
 
         public byte[] MakeReqToastLogout(string serviceDomain, string clientId, string token)
@@ -259,8 +258,7 @@ namespace CaldaNix.Internal.Protocol
         public OrangeResult CheckAnsToastLogout(byte[] resBytes)
         {
             AnsToastLogout ansData = Deserialize<AnsToastLogout>(resBytes);
-            OrangeResult result = CheckServerResponse(ansData.header);
-            return result;
+            return CheckServerResponse(ansData.header);
         }
     }
 }
